@@ -1,0 +1,455 @@
+internal partial class Module1 {
+    [System.Runtime.InteropServices.DllImport(
+        "",
+        EntryPoint = "",
+        SetLastError = true,
+        CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl
+    )]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void delete(void* p0);
+
+    /// <summary>
+    /// The Notify methods take the receiver pointer and the coordinate or data, and their bodies
+    /// are empty.
+    /// </summary>
+    internal static unsafe void NotifyTouchBegin(
+        cTouchCallbackIf* e,
+        tCoordinate point
+    )
+    {
+    }
+
+    internal static unsafe void NotifyTouchMove(
+        cTouchCallbackIf* e,
+        tCoordinate point
+    )
+    {
+    }
+
+    internal static unsafe void NotifyTouchEnd(
+        cTouchCallbackIf* e,
+        tCoordinate point
+    )
+    {
+    }
+
+    internal static unsafe void NotifyTouchCancel(
+        cTouchCallbackIf* e,
+        tCoordinate point
+    )
+    {
+    }
+
+    internal static unsafe void NotifyPanData(
+        cTouchCallbackIf* e,
+        tTouchData touchData
+    )
+    {
+    }
+
+    internal static unsafe void NotifyPinchData(
+        cTouchCallbackIf* e,
+        tTouchData touchData
+    )
+    {
+    }
+
+    internal static unsafe void NotifyTouchFinish(cTouchCallbackIf* e)
+    {
+    }
+
+    /// <summary>
+    /// Zeroes only the first 8 bytes of the history and leaves any later fields as they are.
+    /// </summary>
+    internal static unsafe void ClearTouchHistory(cTouchController.cHistory* e)
+    {
+        *(long*)e = 0L;
+    }
+
+    /// <summary>
+    /// pTouch is the context given when the timer was armed, cast back to the controller that owns
+    /// the timer.
+    /// </summary>
+    internal static unsafe void OnTapTimerElapsed(
+        cTimer* __unnamed000,
+        void* pTouch
+    )
+    {
+        gl((cTouchController*)pTouch);
+    }
+
+    internal static unsafe void OnLongPressTimerElapsed(
+        cTimer* __unnamed000,
+        void* pTouch
+    )
+    {
+        gn((cTouchController*)pTouch);
+    }
+
+    internal static unsafe void OnDoubleTapTimerElapsed(
+        cTimer* __unnamed000,
+        void* pTouch
+    )
+    {
+        gp((cTouchController*)pTouch);
+    }
+
+    internal static unsafe void OnPanTimerElapsed(
+        cTimer* __unnamed000,
+        void* pTouch
+    )
+    {
+        gr((cTouchController*)pTouch);
+    }
+
+    /// <summary>
+    /// Routes a managed timer tick by its number to the native timer that carries the same id.
+    /// </summary>
+    internal static void OnTimer(int id)
+    {
+        cTimerManager.OnTimer(id);
+    }
+
+    internal static unsafe void OnStartTouch(TouchCallbackReceiver* sender, tCoordinate position)
+    {
+        Keysight.XFramework.Presentation.TouchController.OnStartTouch(sender, position);
+    }
+
+    internal static unsafe void OnSingleTap(TouchCallbackReceiver* sender, tCoordinate position)
+    {
+        Keysight.XFramework.Presentation.TouchController.OnSingleTap(sender, position);
+    }
+
+    internal static unsafe void OnDoubleTap(TouchCallbackReceiver* sender, tCoordinate position)
+    {
+        Keysight.XFramework.Presentation.TouchController.OnDoubleTap(sender, position);
+    }
+
+    internal static unsafe void OnLongPress(TouchCallbackReceiver* sender, tCoordinate position)
+    {
+        Keysight.XFramework.Presentation.TouchController.OnLongPress(sender, position);
+    }
+
+    internal static unsafe void OnPan(TouchCallbackReceiver* sender, tTouchData data)
+    {
+        Keysight.XFramework.Presentation.TouchController.OnPan(sender, data);
+    }
+
+    internal static unsafe void OnPinch(TouchCallbackReceiver* sender, tTouchData data)
+    {
+        Keysight.XFramework.Presentation.TouchController.OnPinch(sender, data);
+    }
+
+    internal static unsafe void OnFinishTouch(TouchCallbackReceiver* sender)
+    {
+        Keysight.XFramework.Presentation.TouchController.OnFinishTouch(sender);
+    }
+}
+namespace Keysight.XFramework.Presentation
+{
+    /// <summary>
+    /// Managed timers kept in a static list and looked up by id, so callers holding only a number
+    /// can start, stop, re-arm or retime them.
+    /// </summary>
+    internal class TimerImplementation : System.IDisposable
+    {
+        private static System.Collections.Generic.List<TimerImplementation> _instances;
+
+        static TimerImplementation()
+        {
+            _instances = new System.Collections.Generic.List<TimerImplementation>();
+        }
+
+        private System.Windows.Threading.DispatcherTimer _timer;
+        private int _interval;
+        private bool _isRunning;
+        private int _id;
+
+        /// <summary>
+        /// Sets the slot to null instead of removing it, so the other entries keep their positions.
+        /// GetItem skips null slots. An unknown id does nothing, and only the first match is
+        /// cleared.
+        /// </summary>
+        public static void Unregister(int id)
+        {
+            int index;
+            index = -1;
+            for (int e = 0; e < _instances.Count; e++)
+            {
+                TimerImplementation item;
+                item = _instances[e];
+                if (item != null && item._id == id)
+                {
+                    index = e;
+                    break;
+                }
+            }
+            if (index >= 0)
+            {
+                _instances[index] = null;
+            }
+        }
+
+        /// <summary>
+        /// The guard keeps a running countdown from being reset. DispatcherTimer.Start restarts the
+        /// interval even on a running timer.
+        /// </summary>
+        public void Start()
+        {
+            if (!_isRunning)
+            {
+                _timer.Start();
+                _isRunning = true;
+            }
+        }
+
+        public static void Start(int id)
+        {
+            TimerImplementation e;
+            e = GetItem(id);
+            if (e != null)
+            {
+                e.Start();
+            }
+        }
+
+        /// <summary>
+        /// Calls Start with no guard on purpose: this re-arms the countdown to a full interval from
+        /// now.
+        /// </summary>
+        public void Reset()
+        {
+            _timer.Start();
+        }
+
+        public static void Reset(int id)
+        {
+            TimerImplementation e;
+            e = GetItem(id);
+            if (e != null)
+            {
+                e._timer.Start();
+            }
+        }
+
+        public void Stop()
+        {
+            _timer.Stop();
+            _isRunning = false;
+        }
+
+        public static void Stop(int id)
+        {
+            TimerImplementation e;
+            e = GetItem(id);
+            if (e != null)
+            {
+                e._timer.Stop();
+                e._isRunning = false;
+            }
+        }
+
+        /// <summary>
+        /// The new interval counts from this call, because the timer is started again after the
+        /// interval is set. An unknown id is ignored.
+        /// </summary>
+        public static void SetInterval(int id, int intervalMilliseconds)
+        {
+            TimerImplementation e;
+            e = GetItem(id);
+            if (e != null)
+            {
+                e.Interval = intervalMilliseconds;
+                e._timer.Start();
+            }
+        }
+
+        /// <summary>
+        /// Returns 0 for an unknown id, so 0 cannot tell a missing timer from one that has no
+        /// interval.
+        /// </summary>
+        public static int GetInterval(int id)
+        {
+            TimerImplementation e;
+            e = GetItem(id);
+            if (e != null)
+            {
+                return e._interval;
+            }
+            return 0;
+        }
+
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public bool IsRunning()
+        {
+            return _isRunning;
+        }
+
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public static bool IsRunning(int id)
+        {
+            TimerImplementation e;
+            e = GetItem(id);
+            if (e != null)
+            {
+                return e._isRunning;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Disposes the timer only if it implements IDisposable.
+        /// </summary>
+        private void ReleaseTimer()
+        {
+            System.IDisposable e;
+            e = ((object)_timer) as System.IDisposable;
+            if (e != null)
+            {
+                e.Dispose();
+            }
+            System.GC.SuppressFinalize(this);
+        }
+
+        public int Interval
+        {
+            get
+            {
+                return _interval;
+            }
+            // The value is in milliseconds, so 250 becomes a 0.25 s TimeSpan. The timer is set
+            // before the field, so if DispatcherTimer rejects the value (a negative value throws),
+            // _interval stays unchanged.
+            set
+            {
+                System.TimeSpan timeSpan;
+                timeSpan = new System.TimeSpan(0, 0, 0, 0, value);
+                _timer.Interval = timeSpan;
+                _interval = value;
+            }
+        }
+
+        /// <summary>
+        /// Returns the first non-null entry with this id, or null if there is none.
+        /// </summary>
+        private static TimerImplementation GetItem(int id)
+        {
+            foreach (TimerImplementation x in _instances)
+            {
+                if (x != null
+                    && x._id == id)
+                {
+                    return x;
+                }
+            }
+            return null;
+        }
+
+        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                ReleaseTimer();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+    }
+}
+/// <summary>
+/// Maps keys to native cTimer pointers. Init must run before any other member, because each of them
+/// uses the table.
+/// </summary>
+internal class cTimerManager
+{
+    /// <summary>
+    /// Safe to call more than once, since an existing table is kept.
+    /// </summary>
+    public static void Init()
+    {
+        if (_timerTable == null)
+        {
+            _timerTable = new System.Collections.Generic.Dictionary<string, nint>();
+        }
+    }
+
+    private static System.Collections.Generic.Dictionary<string, nint> _timerTable;
+
+    /// <summary>
+    /// Each non-null native timer is passed to hr and then freed. The table is emptied afterwards,
+    /// so no freed pointer stays in it.
+    /// </summary>
+    public static unsafe void DeInit()
+    {
+        cTimer* e;
+        System.IntPtr t;
+        System.Collections.Generic.KeyValuePair<string, nint> x;
+        System.Collections.Generic.Dictionary<string, nint>.Enumerator y;
+        y = _timerTable.GetEnumerator();
+        if (y.MoveNext())
+        {
+            do
+            {
+                x = y.Current;
+                t = x.Value;
+                e = (cTimer*)t.ToPointer();
+                if (e != null)
+                {
+                    Module1.hr(e);
+                    Module1.delete(e);
+                }
+            }
+            while (y.MoveNext());
+        }
+        _timerTable.Clear();
+    }
+
+    /// <summary>
+    /// Removes only the table entry of the matching pointer and does not free the timer. If the
+    /// pointer is not in the table, nothing happens.
+    /// </summary>
+    public static unsafe void DeleteTimer(cTimer* pTimer)
+    {
+        string e;
+        e = null;
+        System.IntPtr t;
+        foreach (System.Collections.Generic.KeyValuePair<string, nint> x in _timerTable)
+        {
+            t = x.Value;
+            if ((cTimer*)t.ToPointer() == pTimer)
+            {
+                e = x.Key;
+                break;
+            }
+        }
+        if (e != null)
+        {
+            _timerTable.Remove(e);
+        }
+    }
+
+    /// <summary>
+    /// Only the first timer whose id matches gets the tick, through hw. An id that no timer has is
+    /// ignored.
+    /// </summary>
+    public static unsafe void OnTimer(int id)
+    {
+        cTimer* e;
+        System.IntPtr t;
+        foreach (System.Collections.Generic.KeyValuePair<string, nint> x in _timerTable)
+        {
+            t = x.Value;
+            e = (cTimer*)t.ToPointer();
+            if (Module1.hx(e) == id)
+            {
+                Module1.hw(e);
+                break;
+            }
+        }
+    }
+}
