@@ -1,13 +1,52 @@
 internal partial class Module1 {
     [System.Runtime.InteropServices.DllImport(
-        "",
-        EntryPoint = "",
+        "libc",
+        EntryPoint = "free",
         SetLastError = true,
         CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl
     )]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void delete(void* p0);
+
+    /// <summary>
+    /// Allocates the native blocks zeroed; delete frees them.
+    /// </summary>
+    [System.Runtime.InteropServices.DllImport(
+        "libc",
+        EntryPoint = "calloc",
+        SetLastError = true,
+        CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl
+    )]
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Security.SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* calloc(nuint count, nuint size);
+
+    /// <summary>
+    /// The timer's id.
+    /// </summary>
+    internal static unsafe int hx(cTimer* e)
+    {
+        return *(int*)((byte*)e + 16);
+    }
+
+    /// <summary>
+    /// Fires the timer: its callback gets the timer and the context it was created with.
+    /// </summary>
+    internal static unsafe void hw(cTimer* e)
+    {
+        delegate*<cTimer*, void*, void> callback = *(delegate*<cTimer*, void*, void>*)e;
+        callback(e, *(void**)((byte*)e + 8));
+    }
+
+    /// <summary>
+    /// The timer's destructor: stops and unregisters its managed timer. The caller frees the block.
+    /// </summary>
+    internal static unsafe void hr(cTimer* e)
+    {
+        Keysight.XFramework.Presentation.TimerImplementation.Stop(hx(e));
+        Keysight.XFramework.Presentation.TimerImplementation.Unregister(hx(e));
+    }
 
     /// <summary>
     /// The Notify methods take the receiver pointer and the coordinate or data, and their bodies
@@ -165,6 +204,18 @@ namespace Keysight.XFramework.Presentation
         private int _interval;
         private bool _isRunning;
         private int _id;
+
+        /// <summary>
+        /// Created stopped; each tick is routed by id to the native timer through Module1.OnTimer.
+        /// </summary>
+        public TimerImplementation(int id, int intervalMilliseconds)
+        {
+            _id = id;
+            _timer = new System.Windows.Threading.DispatcherTimer();
+            Interval = intervalMilliseconds;
+            _timer.Tick += (sender, e) => Module1.OnTimer(_id);
+            _instances.Add(this);
+        }
 
         /// <summary>
         /// Sets the slot to null instead of removing it, so the other entries keep their positions.
@@ -379,6 +430,24 @@ internal class cTimerManager
     }
 
     private static System.Collections.Generic.Dictionary<string, nint> _timerTable;
+
+    private static int _lastId;
+
+    /// <summary>
+    /// Allocates a cTimer with a process-unique id, creates its managed timer, stopped, and lists it
+    /// under its id.
+    /// </summary>
+    public static unsafe cTimer* CreateTimer(delegate*<cTimer*, void*, void> callback, void* context, int intervalMilliseconds)
+    {
+        cTimer* e;
+        e = (cTimer*)Module1.calloc(1, (nuint)sizeof(cTimer));
+        *(delegate*<cTimer*, void*, void>*)e = callback;
+        *(void**)((byte*)e + 8) = context;
+        *(int*)((byte*)e + 16) = ++_lastId;
+        new Keysight.XFramework.Presentation.TimerImplementation(_lastId, intervalMilliseconds);
+        _timerTable.Add(_lastId.ToString(), (nint)e);
+        return e;
+    }
 
     /// <summary>
     /// Each non-null native timer is passed to hr and then freed. The table is emptied afterwards,

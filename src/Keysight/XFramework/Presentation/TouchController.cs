@@ -518,6 +518,64 @@ namespace Keysight.XFramework.Presentation
         unsafe private TouchCallbackReceiver* _callbackReceiver;
 
         /// <summary>
+        /// Allocates the native controller and its receiver, zeroed, hands the receiver to the
+        /// controller and lists this instance for FindInstance.
+        /// </summary>
+        public unsafe TouchController()
+        {
+            _controller = (cTouchController*)Module1.calloc(1, (nuint)sizeof(cTouchController));
+            _callbackReceiver = (TouchCallbackReceiver*)Module1.calloc(1, (nuint)sizeof(TouchCallbackReceiver));
+            *(TouchCallbackReceiver**)((byte*)_controller + 8) = _callbackReceiver;
+            _instances.Add(this);
+        }
+
+        /// <summary>
+        /// Writes the default movement threshold and creates the four gesture timers, stopped, with
+        /// the controller as their context.
+        /// </summary>
+        private static unsafe void InitializeNative(cTouchController* controller)
+        {
+            *(int*)controller = 10;
+            *(cTimer**)((byte*)controller + 16) = cTimerManager.CreateTimer(&Module1.OnTapTimerElapsed, controller, 250);
+            *(cTimer**)((byte*)controller + 24) = cTimerManager.CreateTimer(&Module1.OnLongPressTimerElapsed, controller, 800);
+            *(cTimer**)((byte*)controller + 32) = cTimerManager.CreateTimer(&Module1.OnDoubleTapTimerElapsed, controller, 300);
+            *(cTimer**)((byte*)controller + 40) = cTimerManager.CreateTimer(&Module1.OnPanTimerElapsed, controller, 20);
+        }
+
+        /// <summary>
+        /// The caller's touch input; id tells the fingers apart.
+        /// </summary>
+        public unsafe void HandleDownEvent(int id, TouchCoordinate position)
+        {
+            Module1.TouchDown(_controller, id, *(tCoordinate*)&position);
+        }
+
+        public unsafe void HandleMoveEvent(int id, TouchCoordinate position)
+        {
+            Module1.TouchMove(_controller, id, *(tCoordinate*)&position);
+        }
+
+        public unsafe void HandleUpEvent(int id, TouchCoordinate position)
+        {
+            Module1.TouchUp(_controller, id, *(tCoordinate*)&position);
+        }
+
+        /// <summary>
+        /// Lifts every finger still down at its last point.
+        /// </summary>
+        private static unsafe void HandleEndEventForTest(cTouchController* controller)
+        {
+            for (int e = 0; e < MaxNumberOfTouchPoints; e++)
+            {
+                byte* finger = (byte*)controller + 56 + 24 * e;
+                if (*(int*)(finger + 4) != 0)
+                {
+                    Module1.TouchUp(controller, *(int*)finger, *(tCoordinate*)(finger + 16));
+                }
+            }
+        }
+
+        /// <summary>
         /// The timer manager is initialised before the native controller, since timing-based
         /// gestures such as long press and double tap depend on it.
         /// </summary>
@@ -708,6 +766,38 @@ namespace Keysight.XFramework.Presentation
             }
         }
 
+        internal static unsafe TouchPositionEventArgs CreatePositionEventArgs(tCoordinate position)
+        {
+            return new TouchPositionEventArgs(new TouchCoordinate(*(int*)&position, *((int*)&position + 1)));
+        }
+
+        /// <summary>
+        /// Copies every field of the native data, at the offsets listed on tTouchData.
+        /// </summary>
+        internal static unsafe TouchDataEventArgs CreateDataEventArgs(tTouchData data)
+        {
+            byte* e = (byte*)&data;
+            TouchData touchData = new TouchData();
+            touchData.MainPoint = *(TouchCoordinate*)e;
+            touchData.DeltaPoint = *(TouchCoordinate*)(e + 8);
+            touchData.DeltaPointTotal = *(TouchCoordinate*)(e + 16);
+            touchData.DeltaPointFinish = *(TouchCoordinate*)(e + 24);
+            touchData.XScale = *(double*)(e + 32);
+            touchData.YScale = *(double*)(e + 40);
+            touchData.XScaleFinish = *(double*)(e + 48);
+            touchData.YScaleFinish = *(double*)(e + 56);
+            touchData.Angle = *(double*)(e + 64);
+            touchData.NumberOfTouchPoints = *(int*)(e + 72);
+            touchData.FlickMode = (FlickMode)(*(int*)(e + 76));
+            touchData.GestureMode = (GestureMode)(*(int*)(e + 80));
+            touchData.IsPreciseMode = e[84] != 0;
+            touchData.ExtraTouchPointDown = e[85] != 0;
+            touchData.IsTapAndDrag = e[86] != 0;
+            touchData.RawPoint1 = *(TouchCoordinate*)(e + 88);
+            touchData.RawPoint2 = *(TouchCoordinate*)(e + 96);
+            return new TouchDataEventArgs(touchData);
+        }
+
         /// <summary>
         /// Linear search by receiver address; returns null when no controller owns that receiver.
         /// The list holds at most a few controllers, so the cost is small.
@@ -722,6 +812,33 @@ namespace Keysight.XFramework.Presentation
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Deletes this controller's timers and frees its blocks; the last controller to go takes
+        /// the timer manager down with it.
+        /// </summary>
+        private unsafe void ReleaseResources()
+        {
+            for (int e = 16; e <= 40; e += 8)
+            {
+                cTimer* timer = *(cTimer**)((byte*)_controller + e);
+                if (timer != null)
+                {
+                    cTimerManager.DeleteTimer(timer);
+                    Module1.hr(timer);
+                    Module1.delete(timer);
+                }
+            }
+            Module1.delete(_controller);
+            Module1.delete(_callbackReceiver);
+            _controller = null;
+            _callbackReceiver = null;
+            _instances.Remove(this);
+            if (_instances.Count == 0)
+            {
+                cTimerManager.DeInit();
+            }
         }
 
         /// <summary>
