@@ -98,6 +98,8 @@ namespace Security.Tests
                 TouchData[] ongoing = flick.Skip(1).Take(flick.Length - 2).ToArray();
                 Assert.True(ongoing.Length > 3);
                 Assert.All(ongoing, d => Assert.Equal(FlickMode.Ongoing, d.FlickMode));
+                // The mean step of the history, 20 px, slowed by a fifth.
+                Assert.Equal(16, ongoing.First().DeltaPoint.X);
                 Assert.True(ongoing.First().DeltaPoint.X > ongoing.Last().DeltaPoint.X);
                 TouchData finish = flick.Last();
                 Assert.Equal(FlickMode.Finish, finish.FlickMode);
@@ -105,6 +107,22 @@ namespace Security.Tests
                 Assert.Equal(160 + finish.DeltaPointFinish.X, finish.MainPoint.X);
                 Assert.Equal("TouchFinished", r.Lines.Last());
                 Assert.Single(r.Lines, "TouchFinished");
+            }
+        }
+
+        [Fact]
+        public void ANewTouchEndsARunningFlickFirst()
+        {
+            using (Recorder r = new Recorder())
+            {
+                r.Down(0, 100, 100);
+                r.Move(0, 130, 100);
+                r.Move(0, 160, 100);
+                r.Up(0, 160, 100);
+                Recorder.Pump(100);
+                r.Down(0, 50, 50);
+                Assert.Equal(FlickMode.Finish, r.Data.Last().FlickMode);
+                Assert.Equal(new[] { "Pan", "TouchFinished", "TouchStarting (50, 50)" }, r.Lines.Skip(r.Lines.Count - 3));
             }
         }
 
