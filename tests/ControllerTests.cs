@@ -90,6 +90,11 @@ namespace Security.Tests
                 Assert.Equal(new[] { "SingleTap (0, 0)", "TouchFinished" }, r.Lines);
                 Assert.False(TimerImplementation.IsRunning(doubleTapTimer));
             }
+            TimerImplementation own = new TimerImplementation(-7, 50);
+            own.Start();
+            own.Dispose();
+            Assert.False(own.IsRunning());
+            Assert.Equal(0, TimerImplementation.GetInterval(-7));
         }
 
         [Fact]

@@ -272,6 +272,7 @@ namespace Keysight.XFramework.Presentation
         public void Reset()
         {
             _timer.Start();
+            _isRunning = true;
         }
 
         public static void Reset(int id)
@@ -281,6 +282,7 @@ namespace Keysight.XFramework.Presentation
             if (e != null)
             {
                 e._timer.Start();
+                e._isRunning = true;
             }
         }
 
@@ -313,6 +315,7 @@ namespace Keysight.XFramework.Presentation
             {
                 e.Interval = intervalMilliseconds;
                 e._timer.Start();
+                e._isRunning = true;
             }
         }
 
@@ -350,10 +353,13 @@ namespace Keysight.XFramework.Presentation
         }
 
         /// <summary>
-        /// Disposes the timer only if it implements IDisposable.
+        /// Stops the timer and takes it out of the list; disposes the timer only if it implements
+        /// IDisposable.
         /// </summary>
         private void ReleaseTimer()
         {
+            Stop();
+            _instances.Remove(this);
             System.IDisposable e;
             e = ((object)_timer) as System.IDisposable;
             if (e != null)
