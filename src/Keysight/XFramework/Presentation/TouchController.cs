@@ -122,7 +122,7 @@ namespace Keysight.XFramework.Presentation
         private int _numberOfTouchPoints;
         private FlickMode _flickMode;
         private GestureMode _gestureMode;
-        private bool _isPresiceMode;
+        private bool _isPreciseMode;
         private bool _extraTouchPointDown;
         private bool _isTapAndDrag;
         private TouchCoordinate _rawPoint1;
@@ -281,12 +281,12 @@ namespace Keysight.XFramework.Presentation
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return _isPresiceMode;
+                return _isPreciseMode;
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
-                _isPresiceMode = value;
+                _isPreciseMode = value;
             }
         }
 
@@ -670,19 +670,19 @@ namespace Keysight.XFramework.Presentation
             }
         }
 
-        private void OnSingleTap(tCoordinate poisition)
+        private void OnSingleTap(tCoordinate position)
         {
-            TouchPositionEventArgs args = CreatePositionEventArgs(poisition);
+            TouchPositionEventArgs args = CreatePositionEventArgs(position);
             var handler = SingleTapHandler;
             if (handler != null) { handler(this, args); }
         }
 
-        internal static unsafe void OnSingleTap(TouchCallbackReceiver* sender, tCoordinate poisition)
+        internal static unsafe void OnSingleTap(TouchCallbackReceiver* sender, tCoordinate position)
         {
             TouchController instance = FindInstance(sender);
             if (instance != null)
             {
-                instance.OnSingleTap(poisition);
+                instance.OnSingleTap(position);
             }
         }
 
