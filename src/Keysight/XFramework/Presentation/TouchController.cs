@@ -605,49 +605,49 @@ namespace Keysight.XFramework.Presentation
             }
         }
 
-        protected void raise_TouchStarting(object value0, TouchPositionEventArgs value1)
+        protected void raise_TouchStarting(object sender, TouchPositionEventArgs args)
         {
             // Copying the delegate before the null check keeps a concurrent unsubscribe from
             // nulling it between the check and the call; the same holds for the raise and On
             // methods below.
             EventHandler<TouchPositionEventArgs> handler = TouchStartingHandler;
-            if (handler != null) { handler.Invoke(value0, value1); }
+            if (handler != null) { handler.Invoke(sender, args); }
         }
 
-        protected void raise_SingleTap(object value0, TouchPositionEventArgs value1)
+        protected void raise_SingleTap(object sender, TouchPositionEventArgs args)
         {
             EventHandler<TouchPositionEventArgs> handler = SingleTapHandler;
-            if (handler != null) { handler.Invoke(value0, value1); }
+            if (handler != null) { handler.Invoke(sender, args); }
         }
 
-        protected void raise_DoubleTap(object value0, TouchPositionEventArgs value1)
+        protected void raise_DoubleTap(object sender, TouchPositionEventArgs args)
         {
             EventHandler<TouchPositionEventArgs> handler = DoubleTapHandler;
-            if (handler != null) { handler.Invoke(value0, value1); }
+            if (handler != null) { handler.Invoke(sender, args); }
         }
 
-        protected void raise_LongPress(object value0, TouchPositionEventArgs value1)
+        protected void raise_LongPress(object sender, TouchPositionEventArgs args)
         {
             EventHandler<TouchPositionEventArgs> handler = LongPressHandler;
-            if (handler != null) { handler.Invoke(value0, value1); }
+            if (handler != null) { handler.Invoke(sender, args); }
         }
 
-        protected void raise_Pan(object value0, TouchDataEventArgs value1)
+        protected void raise_Pan(object sender, TouchDataEventArgs args)
         {
             EventHandler<TouchDataEventArgs> handler = PanHandler;
-            if (handler != null) { handler.Invoke(value0, value1); }
+            if (handler != null) { handler.Invoke(sender, args); }
         }
 
-        protected void raise_Pinch(object value0, TouchDataEventArgs value1)
+        protected void raise_Pinch(object sender, TouchDataEventArgs args)
         {
             EventHandler<TouchDataEventArgs> handler = PinchHandler;
-            if (handler != null) { handler.Invoke(value0, value1); }
+            if (handler != null) { handler.Invoke(sender, args); }
         }
 
-        protected void raise_TouchFinished(object value0, EventArgs value1)
+        protected void raise_TouchFinished(object sender, EventArgs args)
         {
             EventHandler handler = TouchFinishedHandler;
-            if (handler != null) { handler.Invoke(value0, value1); }
+            if (handler != null) { handler.Invoke(sender, args); }
         }
 
         private void OnStartTouch(tCoordinate position)
