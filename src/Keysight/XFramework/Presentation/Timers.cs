@@ -7,7 +7,7 @@ internal partial class Module1 {
     )]
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void delete(void* p0);
+    internal static extern unsafe void delete(void* pointer);
 
     /// <summary>
     /// Allocates the native blocks zeroed; delete frees them.
@@ -25,7 +25,7 @@ internal partial class Module1 {
     /// <summary>
     /// The timer's id.
     /// </summary>
-    internal static unsafe int hx(cTimer* e)
+    internal static unsafe int GetTimerId(cTimer* e)
     {
         return *(int*)((byte*)e + 16);
     }
@@ -33,7 +33,7 @@ internal partial class Module1 {
     /// <summary>
     /// Fires the timer: its callback gets the timer and the context it was created with.
     /// </summary>
-    internal static unsafe void hw(cTimer* e)
+    internal static unsafe void FireTimer(cTimer* e)
     {
         delegate*<cTimer*, void*, void> callback = *(delegate*<cTimer*, void*, void>*)e;
         callback(e, *(void**)((byte*)e + 8));
@@ -42,10 +42,10 @@ internal partial class Module1 {
     /// <summary>
     /// The timer's destructor: stops and unregisters its managed timer. The caller frees the block.
     /// </summary>
-    internal static unsafe void hr(cTimer* e)
+    internal static unsafe void DestroyTimer(cTimer* e)
     {
-        Keysight.XFramework.Presentation.TimerImplementation.Stop(hx(e));
-        Keysight.XFramework.Presentation.TimerImplementation.Unregister(hx(e));
+        Keysight.XFramework.Presentation.TimerImplementation.Stop(GetTimerId(e));
+        Keysight.XFramework.Presentation.TimerImplementation.Unregister(GetTimerId(e));
     }
 
     /// <summary>
@@ -111,35 +111,35 @@ internal partial class Module1 {
     /// the timer.
     /// </summary>
     internal static unsafe void OnTapTimerElapsed(
-        cTimer* __unnamed000,
+        cTimer* timer,
         void* pTouch
     )
     {
-        gl((cTouchController*)pTouch);
+        HandleTapTimer((cTouchController*)pTouch);
     }
 
     internal static unsafe void OnLongPressTimerElapsed(
-        cTimer* __unnamed000,
+        cTimer* timer,
         void* pTouch
     )
     {
-        gn((cTouchController*)pTouch);
+        HandleLongPressTimer((cTouchController*)pTouch);
     }
 
     internal static unsafe void OnDoubleTapTimerElapsed(
-        cTimer* __unnamed000,
+        cTimer* timer,
         void* pTouch
     )
     {
-        gp((cTouchController*)pTouch);
+        HandleDoubleTapTimer((cTouchController*)pTouch);
     }
 
     internal static unsafe void OnPanTimerElapsed(
-        cTimer* __unnamed000,
+        cTimer* timer,
         void* pTouch
     )
     {
-        gr((cTouchController*)pTouch);
+        HandlePanTimer((cTouchController*)pTouch);
     }
 
     /// <summary>
@@ -456,8 +456,8 @@ internal class cTimerManager
     }
 
     /// <summary>
-    /// Each non-null native timer is passed to hr and then freed. The table is emptied afterwards,
-    /// so no freed pointer stays in it.
+    /// Each non-null native timer is passed to DestroyTimer and then freed. The table is emptied
+    /// afterwards, so no freed pointer stays in it.
     /// </summary>
     public static unsafe void DeInit()
     {
@@ -475,7 +475,7 @@ internal class cTimerManager
                 e = (cTimer*)t.ToPointer();
                 if (e != null)
                 {
-                    Module1.hr(e);
+                    Module1.DestroyTimer(e);
                     Module1.delete(e);
                 }
             }
@@ -509,8 +509,8 @@ internal class cTimerManager
     }
 
     /// <summary>
-    /// Only the first timer whose id matches gets the tick, through hw. An id that no timer has is
-    /// ignored.
+    /// Only the first timer whose id matches gets the tick, through FireTimer. An id that no timer
+    /// has is ignored.
     /// </summary>
     public static unsafe void OnTimer(int id)
     {
@@ -520,9 +520,9 @@ internal class cTimerManager
         {
             t = x.Value;
             e = (cTimer*)t.ToPointer();
-            if (Module1.hx(e) == id)
+            if (Module1.GetTimerId(e) == id)
             {
-                Module1.hw(e);
+                Module1.FireTimer(e);
                 break;
             }
         }

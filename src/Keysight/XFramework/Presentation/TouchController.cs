@@ -826,7 +826,7 @@ namespace Keysight.XFramework.Presentation
                 if (timer != null)
                 {
                     cTimerManager.DeleteTimer(timer);
-                    Module1.hr(timer);
+                    Module1.DestroyTimer(timer);
                     Module1.delete(timer);
                 }
             }
