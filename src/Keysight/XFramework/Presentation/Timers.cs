@@ -224,15 +224,13 @@ namespace Keysight.XFramework.Presentation
         /// </summary>
         public static void Unregister(int id)
         {
-            int index;
-            index = -1;
-            for (int e = 0; e < _instances.Count; e++)
+            int index = -1;
+            for (int i = 0; i < _instances.Count; i++)
             {
-                TimerImplementation item;
-                item = _instances[e];
+                TimerImplementation item = _instances[i];
                 if (item != null && item._id == id)
                 {
-                    index = e;
+                    index = i;
                     break;
                 }
             }
@@ -257,11 +255,10 @@ namespace Keysight.XFramework.Presentation
 
         public static void Start(int id)
         {
-            TimerImplementation e;
-            e = GetItem(id);
-            if (e != null)
+            TimerImplementation timer = GetItem(id);
+            if (timer != null)
             {
-                e.Start();
+                timer.Start();
             }
         }
 
@@ -277,12 +274,11 @@ namespace Keysight.XFramework.Presentation
 
         public static void Reset(int id)
         {
-            TimerImplementation e;
-            e = GetItem(id);
-            if (e != null)
+            TimerImplementation timer = GetItem(id);
+            if (timer != null)
             {
-                e._timer.Start();
-                e._isRunning = true;
+                timer._timer.Start();
+                timer._isRunning = true;
             }
         }
 
@@ -294,12 +290,11 @@ namespace Keysight.XFramework.Presentation
 
         public static void Stop(int id)
         {
-            TimerImplementation e;
-            e = GetItem(id);
-            if (e != null)
+            TimerImplementation timer = GetItem(id);
+            if (timer != null)
             {
-                e._timer.Stop();
-                e._isRunning = false;
+                timer._timer.Stop();
+                timer._isRunning = false;
             }
         }
 
@@ -309,13 +304,12 @@ namespace Keysight.XFramework.Presentation
         /// </summary>
         public static void SetInterval(int id, int intervalMilliseconds)
         {
-            TimerImplementation e;
-            e = GetItem(id);
-            if (e != null)
+            TimerImplementation timer = GetItem(id);
+            if (timer != null)
             {
-                e.Interval = intervalMilliseconds;
-                e._timer.Start();
-                e._isRunning = true;
+                timer.Interval = intervalMilliseconds;
+                timer._timer.Start();
+                timer._isRunning = true;
             }
         }
 
@@ -325,11 +319,10 @@ namespace Keysight.XFramework.Presentation
         /// </summary>
         public static int GetInterval(int id)
         {
-            TimerImplementation e;
-            e = GetItem(id);
-            if (e != null)
+            TimerImplementation timer = GetItem(id);
+            if (timer != null)
             {
-                return e._interval;
+                return timer._interval;
             }
             return 0;
         }
@@ -343,11 +336,10 @@ namespace Keysight.XFramework.Presentation
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public static bool IsRunning(int id)
         {
-            TimerImplementation e;
-            e = GetItem(id);
-            if (e != null)
+            TimerImplementation timer = GetItem(id);
+            if (timer != null)
             {
-                return e._isRunning;
+                return timer._isRunning;
             }
             return false;
         }
@@ -360,11 +352,10 @@ namespace Keysight.XFramework.Presentation
         {
             Stop();
             _instances.Remove(this);
-            System.IDisposable e;
-            e = ((object)_timer) as System.IDisposable;
-            if (e != null)
+            System.IDisposable disposable = _timer as System.IDisposable;
+            if (disposable != null)
             {
-                e.Dispose();
+                disposable.Dispose();
             }
             System.GC.SuppressFinalize(this);
         }
@@ -380,9 +371,7 @@ namespace Keysight.XFramework.Presentation
             // _interval stays unchanged.
             set
             {
-                System.TimeSpan timeSpan;
-                timeSpan = new System.TimeSpan(0, 0, 0, 0, value);
-                _timer.Interval = timeSpan;
+                _timer.Interval = new System.TimeSpan(0, 0, 0, 0, value);
                 _interval = value;
             }
         }
@@ -445,14 +434,13 @@ internal class cTimerManager
     /// </summary>
     public static unsafe cTimer* CreateTimer(delegate*<cTimer*, void*, void> callback, void* context, int intervalMilliseconds)
     {
-        cTimer* e;
-        e = (cTimer*)Module1.calloc(1, (nuint)sizeof(cTimer));
-        *(delegate*<cTimer*, void*, void>*)e = callback;
-        *(void**)((byte*)e + 8) = context;
-        *(int*)((byte*)e + 16) = ++_lastId;
+        cTimer* timer = (cTimer*)Module1.calloc(1, (nuint)sizeof(cTimer));
+        *(delegate*<cTimer*, void*, void>*)timer = callback;
+        *(void**)((byte*)timer + 8) = context;
+        *(int*)((byte*)timer + 16) = ++_lastId;
         new Keysight.XFramework.Presentation.TimerImplementation(_lastId, intervalMilliseconds);
-        _timerTable.Add(_lastId.ToString(), (nint)e);
-        return e;
+        _timerTable.Add(_lastId.ToString(), (nint)timer);
+        return timer;
     }
 
     /// <summary>
@@ -461,25 +449,14 @@ internal class cTimerManager
     /// </summary>
     public static unsafe void DeInit()
     {
-        cTimer* e;
-        System.IntPtr t;
-        System.Collections.Generic.KeyValuePair<string, nint> x;
-        System.Collections.Generic.Dictionary<string, nint>.Enumerator y;
-        y = _timerTable.GetEnumerator();
-        if (y.MoveNext())
+        foreach (System.Collections.Generic.KeyValuePair<string, nint> x in _timerTable)
         {
-            do
+            cTimer* timer = (cTimer*)x.Value;
+            if (timer != null)
             {
-                x = y.Current;
-                t = x.Value;
-                e = (cTimer*)t.ToPointer();
-                if (e != null)
-                {
-                    Module1.DestroyTimer(e);
-                    Module1.delete(e);
-                }
+                Module1.DestroyTimer(timer);
+                Module1.delete(timer);
             }
-            while (y.MoveNext());
         }
         _timerTable.Clear();
     }
@@ -490,21 +467,18 @@ internal class cTimerManager
     /// </summary>
     public static unsafe void DeleteTimer(cTimer* pTimer)
     {
-        string e;
-        e = null;
-        System.IntPtr t;
+        string key = null;
         foreach (System.Collections.Generic.KeyValuePair<string, nint> x in _timerTable)
         {
-            t = x.Value;
-            if ((cTimer*)t.ToPointer() == pTimer)
+            if ((cTimer*)x.Value == pTimer)
             {
-                e = x.Key;
+                key = x.Key;
                 break;
             }
         }
-        if (e != null)
+        if (key != null)
         {
-            _timerTable.Remove(e);
+            _timerTable.Remove(key);
         }
     }
 
@@ -514,15 +488,12 @@ internal class cTimerManager
     /// </summary>
     public static unsafe void OnTimer(int id)
     {
-        cTimer* e;
-        System.IntPtr t;
         foreach (System.Collections.Generic.KeyValuePair<string, nint> x in _timerTable)
         {
-            t = x.Value;
-            e = (cTimer*)t.ToPointer();
-            if (Module1.GetTimerId(e) == id)
+            cTimer* timer = (cTimer*)x.Value;
+            if (Module1.GetTimerId(timer) == id)
             {
-                Module1.FireTimer(e);
+                Module1.FireTimer(timer);
                 break;
             }
         }
