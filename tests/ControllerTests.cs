@@ -53,20 +53,20 @@ namespace Security.Tests
         public unsafe void CreateDataEventArgsCarriesEveryField()
         {
             tTouchData native = default;
-            byte* e = (byte*)&native;
-            for (int t = 0; t < 8; t++)
+            byte* raw = (byte*)&native;
+            for (int i = 0; i < 8; i++)
             {
-                *(int*)(e + 4 * t) = t + 1;
-                *(int*)(e + 88 + 4 * (t % 4)) = t % 4 + 20;
+                *(int*)(raw + 4 * i) = i + 1;
+                *(int*)(raw + 88 + 4 * (i % 4)) = i % 4 + 20;
             }
-            for (int t = 0; t < 5; t++)
+            for (int i = 0; i < 5; i++)
             {
-                *(double*)(e + 32 + 8 * t) = t + 0.5;
+                *(double*)(raw + 32 + 8 * i) = i + 0.5;
             }
-            *(int*)(e + 72) = 2;
-            *(int*)(e + 76) = (int)FlickMode.Ongoing;
-            *(int*)(e + 80) = (int)GestureMode.PinchY;
-            e[84] = e[85] = e[86] = 1;
+            *(int*)(raw + 72) = 2;
+            *(int*)(raw + 76) = (int)FlickMode.Ongoing;
+            *(int*)(raw + 80) = (int)GestureMode.PinchY;
+            raw[84] = raw[85] = raw[86] = 1;
 
             TouchData data = TouchController.CreateDataEventArgs(native).Data;
             Assert.Equal("(1, 2) (3, 4) (5, 6) (7, 8) (20, 21) (22, 23)",

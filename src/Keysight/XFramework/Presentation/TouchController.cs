@@ -565,9 +565,9 @@ namespace Keysight.XFramework.Presentation
         /// </summary>
         private static unsafe void HandleEndEventForTest(cTouchController* controller)
         {
-            for (int e = 0; e < MaxNumberOfTouchPoints; e++)
+            for (int i = 0; i < MaxNumberOfTouchPoints; i++)
             {
-                byte* finger = (byte*)controller + 56 + 24 * e;
+                byte* finger = (byte*)controller + 56 + 24 * i;
                 if (*(int*)(finger + 4) != 0)
                 {
                     Module1.TouchUp(controller, *(int*)finger, *(tCoordinate*)(finger + 16));
@@ -776,25 +776,25 @@ namespace Keysight.XFramework.Presentation
         /// </summary>
         internal static unsafe TouchDataEventArgs CreateDataEventArgs(tTouchData data)
         {
-            byte* e = (byte*)&data;
+            byte* raw = (byte*)&data;
             TouchData touchData = new TouchData();
-            touchData.MainPoint = *(TouchCoordinate*)e;
-            touchData.DeltaPoint = *(TouchCoordinate*)(e + 8);
-            touchData.DeltaPointTotal = *(TouchCoordinate*)(e + 16);
-            touchData.DeltaPointFinish = *(TouchCoordinate*)(e + 24);
-            touchData.XScale = *(double*)(e + 32);
-            touchData.YScale = *(double*)(e + 40);
-            touchData.XScaleFinish = *(double*)(e + 48);
-            touchData.YScaleFinish = *(double*)(e + 56);
-            touchData.Angle = *(double*)(e + 64);
-            touchData.NumberOfTouchPoints = *(int*)(e + 72);
-            touchData.FlickMode = (FlickMode)(*(int*)(e + 76));
-            touchData.GestureMode = (GestureMode)(*(int*)(e + 80));
-            touchData.IsPreciseMode = e[84] != 0;
-            touchData.ExtraTouchPointDown = e[85] != 0;
-            touchData.IsTapAndDrag = e[86] != 0;
-            touchData.RawPoint1 = *(TouchCoordinate*)(e + 88);
-            touchData.RawPoint2 = *(TouchCoordinate*)(e + 96);
+            touchData.MainPoint = *(TouchCoordinate*)raw;
+            touchData.DeltaPoint = *(TouchCoordinate*)(raw + 8);
+            touchData.DeltaPointTotal = *(TouchCoordinate*)(raw + 16);
+            touchData.DeltaPointFinish = *(TouchCoordinate*)(raw + 24);
+            touchData.XScale = *(double*)(raw + 32);
+            touchData.YScale = *(double*)(raw + 40);
+            touchData.XScaleFinish = *(double*)(raw + 48);
+            touchData.YScaleFinish = *(double*)(raw + 56);
+            touchData.Angle = *(double*)(raw + 64);
+            touchData.NumberOfTouchPoints = *(int*)(raw + 72);
+            touchData.FlickMode = (FlickMode)(*(int*)(raw + 76));
+            touchData.GestureMode = (GestureMode)(*(int*)(raw + 80));
+            touchData.IsPreciseMode = raw[84] != 0;
+            touchData.ExtraTouchPointDown = raw[85] != 0;
+            touchData.IsTapAndDrag = raw[86] != 0;
+            touchData.RawPoint1 = *(TouchCoordinate*)(raw + 88);
+            touchData.RawPoint2 = *(TouchCoordinate*)(raw + 96);
             return new TouchDataEventArgs(touchData);
         }
 
@@ -820,9 +820,9 @@ namespace Keysight.XFramework.Presentation
         /// </summary>
         private unsafe void ReleaseResources()
         {
-            for (int e = 16; e <= 40; e += 8)
+            for (int offset = 16; offset <= 40; offset += 8)
             {
-                cTimer* timer = *(cTimer**)((byte*)_controller + e);
+                cTimer* timer = *(cTimer**)((byte*)_controller + offset);
                 if (timer != null)
                 {
                     cTimerManager.DeleteTimer(timer);
