@@ -563,7 +563,7 @@ namespace Keysight.XFramework.Presentation
         /// <summary>
         /// Lifts every finger still down at its last point.
         /// </summary>
-        private static unsafe void HandleEndEventForTest(cTouchController* controller)
+        private static unsafe void HandleEndEventNative(cTouchController* controller)
         {
             for (int i = 0; i < MaxNumberOfTouchPoints; i++)
             {
@@ -590,7 +590,7 @@ namespace Keysight.XFramework.Presentation
         /// </summary>
         public unsafe void HandleEndEvent()
         {
-            HandleEndEventForTest(_controller);
+            HandleEndEventNative(_controller);
         }
 
         /// <summary>
